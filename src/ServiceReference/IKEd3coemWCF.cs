@@ -16,6 +16,7 @@ namespace KEd3coemBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKEd3coemWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKEd3coemWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKEd3coemWCF/AS_GetParams", ReplyAction="http://kactus/IKEd3coemWCF/AS_GetParamsResponse")]
