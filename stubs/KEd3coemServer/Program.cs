@@ -4,7 +4,9 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
 using System.Threading;
 using System.Xml;
 using KEd3coemBD.ServiceReference;
@@ -30,6 +32,10 @@ namespace KEd3coemServer
                 operation.Behaviors.Add(new KnownTypesBehavior(operation));
             }
             host.Open();
+            foreach (ChannelDispatcher dispatcher in host.ChannelDispatchers)
+            {
+                dispatcher.ErrorHandlers.Add(new FaultHandler());
+            }
             Console.WriteLine("listening on " + endpoint.Address.Uri);
             Thread.Sleep(Timeout.Infinite);
         }
@@ -57,6 +63,25 @@ namespace KEd3coemServer
         public override XmlObjectSerializer CreateSerializer(Type type, XmlDictionaryString name, XmlDictionaryString ns, IList<Type> knownTypes)
         {
             return base.CreateSerializer(type, name, ns, this.knownTypes);
+        }
+    }
+
+    /// <summary>
+    /// Mono sends no reply for an operation that throws: it writes its own fault with an empty
+    /// fault code, which fails, and it does not relate the fault to the request. This writes the
+    /// exception's text as a fault that the caller can read.
+    /// </summary>
+    public class FaultHandler : IErrorHandler
+    {
+        public bool HandleError(Exception error)
+        {
+            return true;
+        }
+
+        public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
+        {
+            fault = Message.CreateMessage(version, MessageFault.CreateFault(new FaultCode("Sender"), error.Message), "http://www.w3.org/2005/08/addressing/soap/fault");
+            fault.Headers.RelatesTo = OperationContext.Current.IncomingMessageHeaders.MessageId;
         }
     }
 }
