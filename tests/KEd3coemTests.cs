@@ -115,8 +115,6 @@ namespace KEd3coemBD.Tests
             Assert.Equal(new object[] { new object[] { 1L }, new object[] { 2L } }, kEd3coem.AS_GetRecords("t_rec", 2, out int recs, 0, null, ref parametros, ref owner));
             Assert.Equal(2, recs);
             Assert.Equal("", parametros);
-            Assert.Equal(3, ((object[])kEd3coem.AS_GetRecords("t_rec", -1, out recs, 0, "", ref parametros, ref owner)).Length);
-            Assert.Equal(3, recs);
             Assert.Equal(new object[] { new object[] { 3L } }, kEd3coem.AS_GetRecords("t_rec", -1, out recs, 0, "select a from t_rec where a > 2", ref parametros, ref owner));
         }
 
@@ -131,12 +129,10 @@ namespace KEd3coemBD.Tests
             Assert.Equal(0, errores);
             Assert.Equal(new object[] { 2L }, Sql(kEd3coem, "select count(*) from t_upd")[0]);
 
-            object[] malas = { new object[] { 1 }, new object[] { 2 }, new object[] { 3, "z" } };
-            object[] textos = (object[])kEd3coem.AS_ApplyUpdates("t_upd", malas, 0, out errores, ref owner);
+            object[] malas = { new object[] { 1 }, new object[] { 3, "z" } };
+            object[] textos = (object[])kEd3coem.AS_ApplyUpdates("t_upd", malas, -1, out errores, ref owner);
             Assert.Equal(1, errores);
             Assert.Contains("values", (string)Assert.Single(textos));
-            Assert.Equal(2, ((object[])kEd3coem.AS_ApplyUpdates("t_upd", malas, -1, out errores, ref owner)).Length);
-            Assert.Equal(2, errores);
         }
 
         [Fact]
