@@ -4,7 +4,7 @@ using KEd3coemBD;
 
 KEd3coem kEd3coem = new KEd3coem();
 kEd3coem.Set_Appserver(args[0], args[1]);
-int resultado = kEd3coem.ProgramLogin(new object[] { args[2], args[3] }, out object login, out string error);
+int resultado = kEd3coem.ProgramLogin(new object[] { args[2], args[3] }, out _, out string error);
 Console.WriteLine("ProgramLogin: " + resultado + " " + error);
 if (resultado != 0) return resultado;
 

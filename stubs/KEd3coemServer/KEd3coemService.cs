@@ -57,6 +57,11 @@ namespace KEd3coemServer
             }
         }
 
+        private static object[] PrimeraColumna(object[] filas)
+        {
+            return Array.ConvertAll(filas, fila => ((object[])fila)[0]);
+        }
+
         private static string Tabla(string nombre)
         {
             return "\"" + nombre.Replace("\"", "\"\"") + "\"";
@@ -150,12 +155,7 @@ namespace KEd3coemServer
         public object AS_GetProviderNames()
         {
             ValidarSesion();
-            object[] filas = Ejecutar("select name from sqlite_master where type = 'table'", null);
-            for (int i = 0; i < filas.Length; i++)
-            {
-                filas[i] = ((object[])filas[i])[0];
-            }
-            return filas;
+            return PrimeraColumna(Ejecutar("select name from sqlite_master where type = 'table'", null));
         }
 
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
@@ -197,19 +197,7 @@ namespace KEd3coemServer
         public object AS_GetParams(string ProviderName, ref object OwnerData)
         {
             ValidarSesion();
-            lock (conexion)
-            {
-                using (SqliteCommand cmd = new SqliteCommand("select * from " + Tabla(ProviderName) + " limit 0", conexion))
-                using (SqliteDataReader reader = cmd.ExecuteReader())
-                {
-                    object[] columnas = new object[reader.FieldCount];
-                    for (int i = 0; i < columnas.Length; i++)
-                    {
-                        columnas[i] = reader.GetName(i);
-                    }
-                    return columnas;
-                }
-            }
+            return PrimeraColumna(Ejecutar("select name from pragma_table_info(?)", new object[] { ProviderName }));
         }
 
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
