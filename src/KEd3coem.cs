@@ -261,8 +261,7 @@ namespace KEd3coemBD
             // called, both values are null when the channel is rebuilt.
             this.Set_Appserver(g_valueA, g_valueB);
             // Replays the login arguments that the last ProgramLogin call stored in g_data_in. Its
-            // result 1 counts as a failed re-login, and the text the service returned becomes the
-            // COM error.
+            // result 1 counts as a failed re-login, and its error text becomes the COM error.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -273,8 +272,19 @@ namespace KEd3coemBD
         {
             this.g_valueA = valueA;
             this.g_valueB = valueB;
-            // Replaces the channel without closing the previous one. The address values are kept
-            // so that InicializaServer can rebuild the same connection.
+            // Closes the previous channel, or aborts it where it can't be closed, and replaces it.
+            // The address values are kept so that InicializaServer can rebuild the same connection.
+            if (this.com != null)
+            {
+                try
+                {
+                    ((IClientChannel)this.com).Close();
+                }
+                catch (Exception)
+                {
+                    ((IClientChannel)this.com).Abort();
+                }
+            }
             this.com = (new KactusDiscovery.ServiceWrapper<ServiceReference.IKEd3coemWCF>(valueA, valueB)).Channel;
         }
 
@@ -329,19 +339,20 @@ namespace KEd3coemBD
             }
             catch (CommunicationException Exc)
             {
-                // A communication failure or timeout during login returns 0 with the exception
-                // text in p_txtError. No exception is thrown and p_data_out is 0, not an array.
+                // A communication failure or timeout during login returns 1, as a refused login
+                // does, with the exception text in p_txtError. No exception is thrown and
+                // p_data_out is 0, not an array.
                 p_data_out = 0;
                 p_txtError = Exc.Message;
 
-                return 0;
+                return 1;
             }
             catch (TimeoutException Exc)
             {
                 p_data_out = 0;
                 p_txtError = Exc.Message;
 
-                return 0;
+                return 1;
             }
             catch (Exception Exc)
             {

@@ -34,6 +34,15 @@ namespace KEd3coemBD.Tests
             Assert.Equal(Servidor.Usuario, datos[0]);
             Assert.False(string.IsNullOrEmpty((string)datos[1]));
             Assert.Equal("", error);
+
+            // The stand-in takes ten sessions at a time, as Mono's host does, so an eleventh login
+            // fails if Set_Appserver leaves the previous channels open.
+            for (int i = 0; i < 10; i++)
+            {
+                kEd3coem.Set_Appserver("localhost", servidor.Puerto.ToString());
+                Assert.Equal(0, kEd3coem.ProgramLogin(new object[] { Servidor.Usuario, Servidor.Clave }, out salida, out error));
+                Assert.Equal("", error);
+            }
         }
 
         [Fact]
@@ -190,11 +199,11 @@ namespace KEd3coemBD.Tests
         }
 
         [Fact]
-        public void ProgramLogin_SinServidor_DevuelveCeroYElError()
+        public void ProgramLogin_SinServidor_DevuelveUnoYElError()
         {
             using KEd3coem kEd3coem = new KEd3coem();
             kEd3coem.Set_Appserver("localhost", Servidor.PuertoLibre().ToString());
-            Assert.Equal(0, kEd3coem.ProgramLogin(new object[] { Servidor.Usuario, Servidor.Clave }, out object salida, out string error));
+            Assert.Equal(1, kEd3coem.ProgramLogin(new object[] { Servidor.Usuario, Servidor.Clave }, out object salida, out string error));
             Assert.Equal(0, salida);
             Assert.False(string.IsNullOrEmpty(error));
         }
@@ -221,6 +230,8 @@ namespace KEd3coemBD.Tests
                 COMException ex = Assert.Throws<COMException>(() => Sql(kEd3coem, "select 1"));
                 Assert.Equal("El usuario o la contraseña no son válidos", ex.Message);
             }
+            // With no server the re-login fails, and so does the call, as a COMException.
+            Assert.Throws<COMException>(() => Sql(kEd3coem, "select 1"));
         }
 
         [Fact]
