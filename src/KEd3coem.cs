@@ -22,8 +22,8 @@ namespace KEd3coemBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_server;
+        private string g_port;
 
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         
@@ -259,7 +259,7 @@ namespace KEd3coemBD
         {
             // Uses the address values from the last Set_Appserver call. If Set_Appserver was never
             // called, both values are null when the channel is rebuilt.
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_server, g_port);
             // Replays the login arguments that the last ProgramLogin call stored in g_data_in. Its
             // result 1 counts as a failed re-login, and its error text becomes the COM error.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -270,8 +270,8 @@ namespace KEd3coemBD
 
         public void Set_Appserver(String valueA, String valueB)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
+            this.g_server = valueA;
+            this.g_port = valueB;
             // Closes the previous channel, or aborts it where it can't be closed, and replaces it.
             // The address values are kept so that InicializaServer can rebuild the same connection.
             if (this.com != null)
