@@ -56,9 +56,9 @@ namespace KEd3coemBD
             catch (TimeoutException)
             {
                 InicializaServer();
-                object ret_value2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (ret_value2 == null) return System.DBNull.Value;
-                return ret_value2;
+                ret_value = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (ret_value == null) return System.DBNull.Value;
+                return ret_value;
             }
             catch (Exception Exc)
             {
@@ -102,9 +102,9 @@ namespace KEd3coemBD
             catch (TimeoutException)
             {
                 InicializaServer();
-                object ret_valueA = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref t, ref OwnerData);
+                object ret_value = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref t, ref OwnerData);
                 Params = "";
-                return ret_valueA;
+                return ret_value;
             }
             catch (Exception Exc)
             {
@@ -126,8 +126,7 @@ namespace KEd3coemBD
 
             try
             {
-                object t1 = com.AS_DataRequest(ProviderName, t);
-                return t1;
+                return com.AS_DataRequest(ProviderName, t);
             }
             catch (FaultException Exc)
             {
@@ -136,8 +135,7 @@ namespace KEd3coemBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object t2 = com.AS_DataRequest(ProviderName, t);
-                return t2;
+                return com.AS_DataRequest(ProviderName, t);
             }
             catch (TimeoutException Exc)
             {
@@ -153,8 +151,7 @@ namespace KEd3coemBD
         {
             try
             {
-                object t = com.AS_GetProviderNames();
-                return t;
+                return com.AS_GetProviderNames();
             }
             catch (FaultException Exc)
             {
@@ -163,8 +160,7 @@ namespace KEd3coemBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object t = com.AS_GetProviderNames();
-                return t;
+                return com.AS_GetProviderNames();
             }
             catch (TimeoutException Exc)
             {
@@ -180,8 +176,7 @@ namespace KEd3coemBD
         {
             try
             {
-                object t = com.AS_GetParams(ProviderName, ref OwnerData);
-                return t;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException Exc)
             {
@@ -206,9 +201,7 @@ namespace KEd3coemBD
         {
             try
             {
-                object t = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                return t;
-
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException Exc)
             {
@@ -479,8 +472,7 @@ namespace KEd3coemBD
             try
             {
                 object[] p = (object[])pDataIN;
-                int intout = com.GenerarRMT(p);
-                return intout;
+                return com.GenerarRMT(p);
             }
             catch (FaultException Exc)
             {
