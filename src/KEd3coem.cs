@@ -73,7 +73,7 @@ namespace KEd3coemBD
             // service contract needs an object[] for Params.
             if (Params is DBNull) Params = "";
             object[] t;
-            if (Params is object[] && !(Params is DBNull)) t = (object[])Params;
+            if (Params is object[]) t = (object[])Params;
             else
             {
                 t = new object[1];
