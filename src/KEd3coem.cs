@@ -25,7 +25,7 @@ namespace KEd3coemBD
         private string g_server;
         private string g_port;
 
-        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         
         #region IAppServer Members
 
@@ -139,7 +139,7 @@ namespace KEd3coemBD
             }
             catch (TimeoutException Exc)
             {
-                throw new COMException(Exc.GetType().FullName + Message);
+                throw new COMException(Exc.GetType().FullName + MensajeInactividad);
             }
             catch (Exception Exc)
             {
@@ -164,7 +164,7 @@ namespace KEd3coemBD
             }
             catch (TimeoutException Exc)
             {
-                throw new COMException(Exc.GetType().FullName + Message);
+                throw new COMException(Exc.GetType().FullName + MensajeInactividad);
             }
             catch (Exception Exc)
             {
@@ -189,7 +189,7 @@ namespace KEd3coemBD
             }
             catch (TimeoutException Exc)
             {
-                throw new COMException(Exc.GetType().FullName + Message);
+                throw new COMException(Exc.GetType().FullName + MensajeInactividad);
             }
             catch (Exception Exc)
             {
@@ -214,7 +214,7 @@ namespace KEd3coemBD
             }
             catch (TimeoutException Exc)
             {
-                throw new COMException(Exc.GetType().FullName + Message);
+                throw new COMException(Exc.GetType().FullName + MensajeInactividad);
             }
             catch (Exception Exc)
             {
@@ -238,7 +238,7 @@ namespace KEd3coemBD
             }
             catch (TimeoutException Exc)
             {
-                throw new COMException(Exc.GetType().FullName + Message);
+                throw new COMException(Exc.GetType().FullName + MensajeInactividad);
             }
             catch (Exception Exc)
             {
@@ -382,11 +382,11 @@ namespace KEd3coemBD
             }
             catch (CommunicationException Exc)
             {
-                throw new COMException(Exc.GetType().FullName + Message);
+                throw new COMException(Exc.GetType().FullName + MensajeInactividad);
             }
             catch (TimeoutException Exc)
             {
-                throw new COMException(Exc.GetType().FullName + Message);
+                throw new COMException(Exc.GetType().FullName + MensajeInactividad);
             }
             catch (Exception Exc)
             {
@@ -405,11 +405,11 @@ namespace KEd3coemBD
             }
             catch (CommunicationException Exc)
             {
-                throw new COMException(Exc.GetType().FullName + "  " + Message);
+                throw new COMException(Exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException Exc)
             {
-                throw new COMException(Exc.GetType().FullName + "  " + Message);
+                throw new COMException(Exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception Exc)
             {
@@ -428,11 +428,11 @@ namespace KEd3coemBD
             }
             catch (CommunicationException Exc)
             {
-                throw new COMException(Exc.GetType().FullName + "  " + Message);
+                throw new COMException(Exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException Exc)
             {
-                throw new COMException(Exc.GetType().FullName + "  " + Message);
+                throw new COMException(Exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception Exc)
             {
@@ -456,11 +456,11 @@ namespace KEd3coemBD
             }
             catch (CommunicationException Exc)
             {
-                throw new COMException(Exc.GetType().FullName + "  " + Message);
+                throw new COMException(Exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException Exc)
             {
-                throw new COMException(Exc.GetType().FullName + "  " + Message);
+                throw new COMException(Exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception Exc)
             {
@@ -480,11 +480,11 @@ namespace KEd3coemBD
             }
             catch (CommunicationException Exc)
             {
-                throw new COMException(Exc.GetType().FullName + "  " + Message);
+                throw new COMException(Exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException Exc)
             {
-                throw new COMException(Exc.GetType().FullName + "  " + Message);
+                throw new COMException(Exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception Exc)
             {
@@ -504,11 +504,11 @@ namespace KEd3coemBD
             }
             catch (CommunicationException Exc)
             {
-                throw new COMException(Exc.GetType().FullName + "  " + Message);
+                throw new COMException(Exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException Exc)
             {
-                throw new COMException(Exc.GetType().FullName + "  " + Message);
+                throw new COMException(Exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception Exc)
             {
